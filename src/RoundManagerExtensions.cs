@@ -1,0 +1,58 @@
+using System;
+using System.Linq;
+using UnityEngine;
+
+namespace CyvaTix;
+
+public static class RoundManagerExtensions
+{
+    public static void DestroySpecialTreeOnLocalClient(this RoundManager roundManager, int breakTreePrefab, Vector3 pos)
+    {
+        var result = RoundManager.Instance.DestroySpecialTreeAtPosition(breakTreePrefab, pos);
+        if(result)
+            ElrodorNetwork.Instance.BreakSpecialTreeRpc(breakTreePrefab, pos, (int)GameNetworkManager.Instance.localPlayerController.playerClientId);
+    }
+    
+    public static bool DestroySpecialTreeAtPosition(this RoundManager roundManager, int breakTreePrefab, Vector3 pos, float range =  5f)
+    {
+        var treeBreak = Plugin.treeBreaks.ElementAtOrDefault(breakTreePrefab);
+        if (treeBreak == null)
+        {
+            return false;
+        }
+        var num = Physics.OverlapSphereNonAlloc(pos, range, roundManager.tempColliderResults, 33554432, QueryTriggerInteraction.Ignore);
+        if (num == 0)
+        {
+            return false;
+        }
+        float num2 = Vector3.Distance(((Component)StartOfRound.Instance.audioListener).transform.position, pos);
+        if (num2 < 15f)
+        {
+            HUDManager.Instance.ShakeCamera(ScreenShakeType.Big);
+        }
+        else if (num2 < 25f)
+        {
+            HUDManager.Instance.ShakeCamera(ScreenShakeType.Small);
+        }
+        PumaAI object_ = UnityEngine.Object.FindObjectOfType<PumaAI>();
+        for (int i = 0; i < num; i++)
+        {
+            if(object_ != null)
+            {
+                object_.RemoveTree(((Component)roundManager.tempColliderResults[i]).gameObject);
+            }
+            UnityEngine.Object.Destroy((UnityEngine.Object)((Component)roundManager.tempColliderResults[i]).gameObject);
+            AudioSource breakSound = UnityEngine.Object.Instantiate<GameObject>(treeBreak, ((Component)roundManager.tempColliderResults[i]).gameObject.transform.position + Vector3.up, Quaternion.identity).GetComponent<AudioSource>();
+            if (UnityEngine.Random.Range(0, 20) < 10)
+            {
+                breakSound.clip = roundManager.breakTreeAudio1;
+            }
+            else
+            {
+                breakSound.clip = roundManager.breakTreeAudio2;
+            }
+            breakSound.Play();
+        }
+        return true;
+    }
+}
