@@ -19,6 +19,13 @@ public class PluginStartTests
         Assert.All(assets, f => Assert.True((Object)f.GetValue(null) != null, f.Name));
         Assert.NotNull(Plugin.elrodorNetworkObject.GetComponent<ElrodorNetwork>());
         Assert.Equal(new[] { Plugin.treeParticle1, Plugin.treeParticle2, Plugin.treeParticle3 }, Plugin.treeBreaks);
-        Assert.Equal(19, Plugin.fixedPrefabs.Count);
+        var queued = new[]
+        {
+            Plugin.maxplaierCup, Plugin.maxplaierCap, Plugin.maxplaierPillow, Plugin.chuckenPillow, Plugin.oiikaBroom, Plugin.starbucksCup,
+            Plugin.leszekBanana, Plugin.jayPhone, Plugin.jayJam, Plugin.familyPainting, Plugin.rurka, Plugin.dupoiika, Plugin.maxbullBottle,
+            Plugin.maxbullCan, Plugin.cabbage, Plugin.dupaSign, Plugin.trash
+        }.Select(i => i.spawnPrefab).Append(Plugin.companyDeposit).Append(Plugin.haalandPlushieObj);
+        Assert.Subset(Plugin.fixedPrefabs.ToHashSet(), queued.ToHashSet());
+        Assert.DoesNotContain(Plugin.rockus.spawnPrefab, Plugin.fixedPrefabs);
     }
 }

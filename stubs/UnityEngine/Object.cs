@@ -76,6 +76,7 @@ namespace UnityEngine
             {
                 foreach (var child in go.transform.children.ToList()) Destroy(child.gameObject);
                 foreach (var component in go.components.ToList()) Engine.Drop(component);
+                go.components.RemoveAll(c => c is not Transform);
                 go.transform.SetParent(null, true);
             }
             else if (obj is Component component)
