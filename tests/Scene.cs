@@ -26,6 +26,16 @@ public static class Scene
         item.EquipItem();
     }
 
+    /// <summary>The player lets go of the item and it falls to the ground.</summary>
+    public static void Drop(PlayerControllerB player, GrabbableObject item)
+    {
+        item.DiscardItem();
+        item.playerHeldBy = null;
+        player.currentlyHeldObjectServer = null;
+        player.ItemSlots[0] = null;
+        item.OnHitGround();
+    }
+
     /// <summary>Points the game at a save file of its own, empty.</summary>
     public static void FreshSave(HostGame host, string name)
     {
