@@ -207,7 +207,7 @@ public class GameHookTests
         var go = new GameObject("MaskedPlayerEnemy");
         go.SetActive(false);
         var masked = go.AddComponent<MaskedPlayerEnemy>();
-        masked.enemyType = new EnemyType { enemyName = "Masked", audioClips = new[] { new AudioClip(), new AudioClip(), new AudioClip() } };
+        masked.enemyType = new EnemyType { audioClips = new[] { new AudioClip(), new AudioClip(), new AudioClip() } };
         masked.creatureSFX = go.AddComponent<AudioSource>();
         masked.rendererLOD0 = Scene.Child(go, "LOD0").AddComponent<SkinnedMeshRenderer>();
         masked.rendererLOD1 = Scene.Child(go, "LOD1").AddComponent<SkinnedMeshRenderer>();
