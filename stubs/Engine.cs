@@ -68,14 +68,6 @@ namespace StandIn
             if (component is Behaviour { enabled: true }) Message(component, "OnEnable");
         }
 
-        internal static void Sleep(GameObject go)
-        {
-            foreach (var behaviour in go.GetComponentsInChildren<Behaviour>(true).Where(b => b.awoken && b.enabled))
-            {
-                Message(behaviour, "OnDisable");
-            }
-        }
-
         /// <summary>OnDestroy for a component that is going away, then it compares equal to null.</summary>
         internal static void Drop(Component component)
         {

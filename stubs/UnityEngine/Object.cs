@@ -136,7 +136,6 @@ namespace UnityEngine
             var was = activeInHierarchy;
             active = value;
             if (!was && activeInHierarchy) Engine.Wake(this);
-            else if (was && !activeInHierarchy) Engine.Sleep(this);
         }
 
         internal void SetActiveSilently(bool value) => active = value;
