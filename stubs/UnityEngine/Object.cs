@@ -152,7 +152,7 @@ namespace UnityEngine
         {
             var component = (Component)Activator.CreateInstance(type);
             Attach(component);
-            if (!asset && activeInHierarchy) Engine.Wake(component);
+            if (activeInHierarchy) Engine.Wake(component);
             return component;
         }
 
