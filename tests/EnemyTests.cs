@@ -18,21 +18,13 @@ public class EnemyTests
 
     void Place(int player, float z) => host.players[player].transform.position = new Vector3(0, 0, z);
 
-    static T Rig<T>(T enemy) where T : EnemyAI
-    {
-        enemy.agent = enemy.gameObject.AddComponent<NavMeshAgent>();
-        enemy.creatureAnimator = enemy.gameObject.AddComponent<Animator>();
-        enemy.creatureVoice = enemy.gameObject.AddComponent<AudioSource>();
-        return enemy;
-    }
-
+    /// <summary>The cat as the round spawns it on 52 Elrodor, from the enemy type that the round setup put there.</summary>
     GalnenixCatAI Cat()
     {
-        var cat = Rig(Scene.Spawn<GalnenixCatAI>(Plugin.galnenixCat.enemyPrefab));
-        cat.meowAudio = new[] { new AudioClip { name = "Meow" } };
-        cat.growling = new[] { new AudioClip { name = "Growl" } };
-        cat.purring = new[] { new AudioClip { name = "Purr" } };
-        return cat;
+        host.startOfRound.gameObject.SendMessage("Start");
+        var catType = host.elrodor.Enemies.Single(e => e.enemyType.enemyName == "Galnenix Cat").enemyType;
+        host.roundManager.SpawnEnemyGameObject(Vector3.zero, 0f, 0, catType);
+        return (GalnenixCatAI)host.roundManager.SpawnedEnemies.Last();
     }
 
     static int Played(EnemyAI enemy, string clip) => enemy.creatureVoice.playedOneShots.Count(c => c.name == clip);
@@ -45,7 +37,7 @@ public class EnemyTests
         Place(0, 30);
         cat.DoAIInterval();
         Assert.Equal(1, cat.currentBehaviourStateIndex);
-        Assert.Equal(1, Played(cat, "Meow"));
+        Assert.Equal(1, Played(cat, "GalnenixMeow"));
 
         Place(0, 5);
         cat.DoAIInterval();
@@ -65,7 +57,7 @@ public class EnemyTests
         cat.DoAIInterval();
         Assert.Equal(6f, cat.agent.speed);
         Assert.True(cat.creatureAnimator.GetBool("Sprint"));
-        Assert.Equal(1, Played(cat, "Growl"));
+        Assert.Equal(1, Played(cat, "GalnenixGrowl"));
         cat.OnCollideWithPlayer(host.players[0].GetComponent<Collider>());
 
         Assert.Equal(CauseOfDeath.Scratching, host.players[0].causeOfDeath);
@@ -123,7 +115,7 @@ public class EnemyTests
         cat.DoAIInterval();
         Assert.Equal(0, cat.currentBehaviourStateIndex);
         Assert.True(cat.currentSearch.inProgress);
-        Assert.Equal(1, Played(cat, "Purr"));
+        Assert.Equal(1, Played(cat, "GalnenixPurr"));
     }
 
     [Fact]
@@ -132,16 +124,19 @@ public class EnemyTests
         var cat = Cat();
         cat.DoAIInterval();
         cat.DoAIInterval();
-        Assert.Equal(1, Played(cat, "Meow"));
+        Assert.Equal(1, Played(cat, "GalnenixMeow"));
         Engine.Advance(5f);
         cat.DoAIInterval();
-        Assert.Equal(2, Played(cat, "Meow"));
+        Assert.Equal(2, Played(cat, "GalnenixMeow"));
     }
 
     [Fact]
     public void BukaAttacksANearPlayerAimingIceAtItAndFallsBack()
     {
-        var buka = Rig(new GameObject("Buka").AddComponent<BukaAI>());
+        // The Buka stands in the moon's scene, which the designer builds: the host's part makes it.
+        var buka = new GameObject("Buka").AddComponent<BukaAI>();
+        buka.agent = buka.gameObject.AddComponent<NavMeshAgent>();
+        buka.creatureAnimator = buka.gameObject.AddComponent<Animator>();
         buka.iceParticle = new GameObject("Ice");
         buka.iceParticle.AddComponent<ParticleSystem>();
         Place(3, 8);
