@@ -45,6 +45,7 @@ public class GameHookTests
         Assert.Equal("v1.0<color=#BF40BF> (Elrodor 1.3.0)</color>", host.menu.versionNumberText.text);
         Assert.Equal(new[] { "SFX", "Master" }, prefabs.Select(p => p.GetComponentInChildren<AudioSource>().outputAudioMixerGroup.name));
         Assert.All(prefabs, p => Assert.Same(host.nonDiageticMixer, p.GetComponentInChildren<AudioSource>().outputAudioMixerGroup.audioMixer));
+        Assert.Same(host.nonDiageticMixer.groups[1], Plugin.jayPhone.spawnPrefab.GetComponent<AudioSource>().outputAudioMixerGroup);
     }
 
     [Fact]
@@ -61,6 +62,11 @@ public class GameHookTests
         Assert.DoesNotContain(diagetic[0], Plugin.prefabsToFix);
         Assert.DoesNotContain(diagetic[1], Plugin.prefabsToFix);
         Assert.Contains(other, Plugin.prefabsToFix);
+        // The bundle's deposit machine leaves the queue at the first round start, on that round's live mixer.
+        var machineGroup = Plugin.companyDeposit.GetComponent<AudioSource>().outputAudioMixerGroup;
+        Assert.Equal(("SFX", "Diagetic"), (machineGroup.name, machineGroup.audioMixer.name));
+        Assert.Contains(machineGroup, machineGroup.audioMixer.groups);
+        Assert.DoesNotContain(Plugin.companyDeposit, Plugin.prefabsToFix);
     }
 
     [Fact]
