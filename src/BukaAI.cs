@@ -28,7 +28,7 @@ public class BukaAI : EnemyAI
     public override void DoAIInterval()
     {
         base.DoAIInterval();
-        if (isEnemyDead && StartOfRound.Instance.allPlayersDead)
+        if (isEnemyDead || StartOfRound.Instance.allPlayersDead)
         {
             return;
         }

@@ -131,7 +131,7 @@ public class EnemyTests
     }
 
     [Fact]
-    public void BukaAttacksANearPlayerAimingIceAtItAndFallsBack()
+    public void BukaAttacksANearPlayerAimingIceAtItFallsBackAndStopsWhenDead()
     {
         // The Buka stands in the moon's scene, which the designer builds: the host's part makes it.
         var buka = new GameObject("Buka").AddComponent<BukaAI>();
@@ -156,5 +156,10 @@ public class EnemyTests
         buka.DoAIInterval();
         Assert.Equal(0, buka.currentBehaviourStateIndex);
         Assert.True(buka.currentSearch.inProgress);
+
+        buka.isEnemyDead = true;
+        Place(3, 8);
+        buka.DoAIInterval();
+        Assert.Equal(0, buka.currentBehaviourStateIndex);
     }
 }
