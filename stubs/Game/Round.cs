@@ -192,7 +192,7 @@ public class GameNetworkManager : MonoBehaviour
 {
     public static GameNetworkManager Instance;
 
-    public string currentSaveFileName = "LCSaveFile1";
+    public string currentSaveFileName = "StandInSave";
     public PlayerControllerB localPlayerController;
 
     void Awake()
