@@ -37,7 +37,7 @@ public class RandomEntrance : NetworkBehaviour
     {
         if (!IsServer) return;
         List<int> selected = new List<int>();
-        while (selected.Count < selectableEntrances.Count)
+        while (selected.Count < Math.Min(selectableEntrances.Count, entranceConnectors.Count))
         {
             var index = UnityEngine.Random.Range(0, entranceConnectors.Count);
             if (!selected.Contains(index))

@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Threading.Tasks;
 using StandIn;
 using Unity.Netcode;
 using UnityEngine;
@@ -150,6 +151,13 @@ public class MoonPartTests
         entrances.GetComponent<NetworkObject>().Spawn();
 
         AssertSelected(entrances);
+
+        // More entrances than connectors: each connector takes one, the last entrance stays put.
+        var few = Entrances(2, 3);
+        Assert.True(Task.Run(() => few.GetComponent<NetworkObject>().Spawn()).Wait(5000));
+        Assert.All(few.entranceConnectors, c => Assert.False(c.connectorBlocker.activeSelf));
+        Assert.Equal(new[] { 0f, 10f }, few.selectableEntrances.Take(2).Select(e => e.position.x).OrderBy(x => x));
+        Assert.Equal(Vector3.zero, few.selectableEntrances[2].position);
     }
 
     [Fact]
