@@ -68,8 +68,8 @@ public class BukaAI : EnemyAI
                 if (targetPlayer != null)
                 {
                     SetDestinationToPosition(targetPlayer.transform.position);
-                    // Each hit of the raycast spawns a new particle object and only the latest one
-                    // is steered in LateUpdate.
+                    // Each hit of the raycast replaces the particle object with a new one, which
+                    // LateUpdate steers.
                     isFreezing = TryFreezePlayer();
                 }
                 
@@ -120,6 +120,7 @@ public class BukaAI : EnemyAI
         {
             if (iceParticle != null)
             {
+                if (activePar != null) Destroy(activePar.gameObject);
                 GameObject par = Instantiate(iceParticle);
                 par.TryGetComponent<ParticleSystem>(out activePar);
             }

@@ -147,6 +147,7 @@ public class EnemyTests
         Assert.Equal(3f, buka.agent.speed);
         Assert.True(buka.creatureAnimator.GetBool("Walking"));
         Assert.Equal(host.players[3].transform.position, buka.destination);
+        buka.DoAIInterval();
         var ice = Resources.FindObjectsOfTypeAll<ParticleSystem>().Single(p => p.name == "Ice(Clone)");
         ice.transform.position = new Vector3(3, 0, 0);
         buka.gameObject.SendMessage("LateUpdate");
