@@ -41,7 +41,6 @@ namespace CyvaTix
         {
             base.UseUpBatteries();
             SetState(false);
-            phoneAudioSource.PlayOneShot(disableClip);
             RoundManager.Instance.PlayAudibleNoise(transform.position, noiseRange: 7f, noiseLoudness: 0.4f, timesPlayedInOneSpot: 0, isInElevator && StartOfRound.Instance.hangarDoorsClosed); // Audible noise
         }
         public override void ItemActivate(bool used, bool buttonDown = true)
