@@ -110,9 +110,12 @@ namespace CyvaTix
                         }
 
                         // A target within 3 units of line of sight triggers the hunt, even after
-                        // the fallback above has run in the same interval.
+                        // the fallback above has run in the same interval; its search is stopped.
                         if (targetPlayer != null && (base.CheckLineOfSightForPosition(targetPlayer.transform.position, 45f, 3, -1f, null)))
+                        {
+                            base.StopSearch(base.currentSearch, true);
                             SwitchToBehaviourState((int)State.HuntingPlayer);
+                        }
 
                         if (targetPlayer != null)
                             base.SetDestinationToPosition(targetPlayer.transform.position);
