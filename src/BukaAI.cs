@@ -35,7 +35,7 @@ public class BukaAI : EnemyAI
 
         switch (currentBehaviourStateIndex)
         {
-            case 0:
+            case (int)State.HuntingForPlayer:
                 Debug.Log("Changing state to hunting.");
                 agent.speed = 2f;
                 // Hunting ends when a player is within 50 units, or within 1 unit if none is
@@ -43,11 +43,11 @@ public class BukaAI : EnemyAI
                 if (FoundClosestPlayerInRange(50f, 1f) || (targetPlayer != null && Vector3.Distance(transform.position, targetPlayer.transform.position) < 50f && CheckLineOfSightForPosition(targetPlayer.transform.position, 45f, 50)))
                 {
                     StopSearch(currentSearch);
-                    SwitchToBehaviourState(1);
+                    SwitchToBehaviourState((int)State.Attacking);
                 }
                 
                 break;
-            case 1:
+            case (int)State.Attacking:
                 Debug.Log("Changing state to attacking.");
                 agent.speed = 3f;
                 if (targetPlayer != null)
@@ -60,7 +60,7 @@ public class BukaAI : EnemyAI
                 if (!FoundClosestPlayerInRange(10f, 1f) || (targetPlayer != null && Vector3.Distance(transform.position, targetPlayer.transform.position) > 10f && !CheckLineOfSightForPosition(targetPlayer.transform.position, 45f, 10)))
                 {
                     StartSearch(transform.position);
-                    SwitchToBehaviourState(0);
+                    SwitchToBehaviourState((int)State.HuntingForPlayer);
                 }
                 
                 // Runs even if the state was just switched to hunting above, so the destination is
@@ -74,26 +74,26 @@ public class BukaAI : EnemyAI
                 }
                 
                 break;
-            case 2:
+            case (int)State.Catching:
                 if (targetPlayer != null)
                 {
                     DisableAllAnimationsInsteadOne("Walking");
                 }
                 else
                 {
-                    SwitchToBehaviourState(0);
+                    SwitchToBehaviourState((int)State.HuntingForPlayer);
                 }
         
                 Debug.Log("Changing state to hunting.");
                 break;
-            case 3:
+            case (int)State.Running:
                 if (targetPlayer != null)
                 {
                     DisableAllAnimationsInsteadOne("Running");
                 }
                 else
                 {
-                    SwitchToBehaviourState(0);
+                    SwitchToBehaviourState((int)State.HuntingForPlayer);
                 }
         
                 Debug.Log("Changing state to running.");
