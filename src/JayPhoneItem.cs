@@ -58,7 +58,7 @@ namespace CyvaTix
             if (isEnabled)
             {
                 var list = new List<Material>(mesh.materials);
-                list[0] = pageMaterials[currentIndex];
+                list[SCREEN_MATERIAL_INDEX] = pageMaterials[currentIndex];
                 mesh.materials = list.ToArray();
 
                 // Play swap sound
@@ -70,7 +70,7 @@ namespace CyvaTix
             isEnabled = enabled;
 
             var list = new List<Material>(mesh.materials);
-            list[0] = isEnabled ? pageMaterials[currentIndex] : disabledMaterial;
+            list[SCREEN_MATERIAL_INDEX] = isEnabled ? pageMaterials[currentIndex] : disabledMaterial;
             mesh.materials = list.ToArray();
 
             phoneAudioSource.PlayOneShot(isEnabled ? enableClip : disableClip); // Play state sound
