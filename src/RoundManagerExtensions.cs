@@ -20,29 +20,29 @@ public static class RoundManagerExtensions
         {
             return false;
         }
-        var num = Physics.OverlapSphereNonAlloc(pos, range, roundManager.tempColliderResults, 33554432, QueryTriggerInteraction.Ignore);
-        if (num == 0)
+        var hitCount = Physics.OverlapSphereNonAlloc(pos, range, roundManager.tempColliderResults, 33554432, QueryTriggerInteraction.Ignore);
+        if (hitCount == 0)
         {
             return false;
         }
-        float num2 = Vector3.Distance(((Component)StartOfRound.Instance.audioListener).transform.position, pos);
-        if (num2 < 15f)
+        float listenerDistance = Vector3.Distance(StartOfRound.Instance.audioListener.transform.position, pos);
+        if (listenerDistance < 15f)
         {
             HUDManager.Instance.ShakeCamera(ScreenShakeType.Big);
         }
-        else if (num2 < 25f)
+        else if (listenerDistance < 25f)
         {
             HUDManager.Instance.ShakeCamera(ScreenShakeType.Small);
         }
-        PumaAI object_ = UnityEngine.Object.FindObjectOfType<PumaAI>();
-        for (int i = 0; i < num; i++)
+        PumaAI puma = UnityEngine.Object.FindObjectOfType<PumaAI>();
+        for (int i = 0; i < hitCount; i++)
         {
-            if(object_ != null)
+            if(puma != null)
             {
-                object_.RemoveTree(((Component)roundManager.tempColliderResults[i]).gameObject);
+                puma.RemoveTree(roundManager.tempColliderResults[i].gameObject);
             }
-            UnityEngine.Object.Destroy((UnityEngine.Object)((Component)roundManager.tempColliderResults[i]).gameObject);
-            AudioSource breakSound = UnityEngine.Object.Instantiate<GameObject>(treeBreak, ((Component)roundManager.tempColliderResults[i]).gameObject.transform.position + Vector3.up, Quaternion.identity).GetComponent<AudioSource>();
+            UnityEngine.Object.Destroy(roundManager.tempColliderResults[i].gameObject);
+            AudioSource breakSound = UnityEngine.Object.Instantiate(treeBreak, roundManager.tempColliderResults[i].gameObject.transform.position + Vector3.up, Quaternion.identity).GetComponent<AudioSource>();
             if (UnityEngine.Random.Range(0, 20) < 10)
             {
                 breakSound.clip = roundManager.breakTreeAudio1;
