@@ -65,8 +65,7 @@ namespace CyvaTix
             // Do it if box is ingame
             if (ES3.KeyExists("DepositMachineCapacity", GameNetworkManager.Instance.currentSaveFileName) && IsServer)
             {
-                int ca = ES3.Load<int>("DepositMachineCapacity", GameNetworkManager.Instance.currentSaveFileName);
-                capacity.Value = ca;
+                capacity.Value = ES3.Load<int>("DepositMachineCapacity", GameNetworkManager.Instance.currentSaveFileName);
             }
         }
 
