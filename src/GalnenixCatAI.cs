@@ -285,7 +285,7 @@ namespace CyvaTix
         public bool TargetClosestNotGalnenixPlayer(float bufferDistance = 1.5f, bool requireLineOfSight = false, float viewWidth = 70f, bool requirePath = false, bool checkForMineshaftStartTile = true)
         {
             mostOptimalDistance = 2000f;
-            PlayerControllerB playerControllerB = targetPlayer;
+            PlayerControllerB previousTarget = targetPlayer;
             targetPlayer = null;
             for (int i = 0; i < StartOfRound.Instance.connectedPlayersAmount + 1; i++)
             {
@@ -314,9 +314,9 @@ namespace CyvaTix
             // bufferDistance of it, so the target does not flip between two players at similar
             // range. For example, with a new best of 8.0 and the previous target at 9.0, |8.0 -
             // 9.0| = 1.0 < 1.5, so the previous target stays.
-            if (targetPlayer != null && bufferDistance > 0f && playerControllerB != null && Mathf.Abs(mostOptimalDistance - Vector3.Distance(transform.position, playerControllerB.transform.position)) < bufferDistance)
+            if (targetPlayer != null && bufferDistance > 0f && previousTarget != null && Mathf.Abs(mostOptimalDistance - Vector3.Distance(transform.position, previousTarget.transform.position)) < bufferDistance)
             {
-                targetPlayer = playerControllerB;
+                targetPlayer = previousTarget;
             }
             return targetPlayer != null;
         }
