@@ -551,7 +551,7 @@ namespace CyvaTix
                 }
                 // First throws if the game has no "info" verb. Every later step relies on it
                 // existing.
-                TerminalKeyword keyword2 = __instance.terminalNodes.allKeywords.First((k) => k.word == "info");
+                TerminalKeyword infoVerb = __instance.terminalNodes.allKeywords.First((k) => k.word == "info");
                 if (!__instance.enemyFiles.Any(f => f.creatureName == galnenixCat?.enemyName))
                 {
                     TerminalNode terminalNode = ScriptableObject.CreateInstance<TerminalNode>();
@@ -578,19 +578,19 @@ namespace CyvaTix
                     TerminalKeyword keyword = ScriptableObject.CreateInstance<TerminalKeyword>();
                     keyword.name = galnenixCat?.enemyName.Replace(" ", "-");
                     keyword.word = galnenixCat?.enemyName.ToLowerInvariant().Replace(" ", "-");
-                    keyword.defaultVerb = keyword2;
+                    keyword.defaultVerb = infoVerb;
                     List<TerminalKeyword> keywords = __instance.terminalNodes.allKeywords.ToList();
                     keywords.Add(keyword);
                     __instance.terminalNodes.allKeywords = keywords.ToArray();
                 }
-                if (!keyword2.compatibleNouns.Any(n => n.noun.word == galnenixCat?.enemyName.ToLowerInvariant().Replace(" ", "-")))
+                if (!infoVerb.compatibleNouns.Any(n => n.noun.word == galnenixCat?.enemyName.ToLowerInvariant().Replace(" ", "-")))
                 {
                     // Depends on both the keyword and the enemy file having been added above. If
                     // either is missing, First throws.
                     CompatibleNoun newNoun = new CompatibleNoun(__instance.terminalNodes.allKeywords.First((k) => k.word == galnenixCat?.enemyName.ToLowerInvariant().Replace(" ", "-")), __instance.enemyFiles.First((n) => n.creatureName == galnenixCat?.enemyName));
-                    List<CompatibleNoun?> compatibleNounList = keyword2.compatibleNouns.ToList();
+                    List<CompatibleNoun?> compatibleNounList = infoVerb.compatibleNouns.ToList();
                     compatibleNounList.Add(newNoun);
-                    keyword2.compatibleNouns = compatibleNounList.ToArray();
+                    infoVerb.compatibleNouns = compatibleNounList.ToArray();
                 }
                 // These fields are set on every terminal Awake. The static UnlockableItem is
                 // shared across sessions, so the list holds the same object each time.
@@ -1073,12 +1073,12 @@ namespace CyvaTix
                 // The check covers OnEnable running on every enable, so the advert is appended
                 // only once. Video and audio are added together, which keeps their indices paired.
                 if (__instance.tvClips.Contains(rockusAdVid) || __instance.tvAudioClips.Contains(rockusAdAudio)) return;
-                List<VideoClip> list1 = __instance.tvClips.ToList();
-                list1.Add(rockusAdVid);
-                __instance.tvClips = list1.ToArray();
-                List<AudioClip> list2 = __instance.tvAudioClips.ToList();
-                list2.Add(rockusAdAudio);
-                __instance.tvAudioClips = list2.ToArray();
+                List<VideoClip> tvClips = __instance.tvClips.ToList();
+                tvClips.Add(rockusAdVid);
+                __instance.tvClips = tvClips.ToArray();
+                List<AudioClip> tvAudioClips = __instance.tvAudioClips.ToList();
+                tvAudioClips.Add(rockusAdAudio);
+                __instance.tvAudioClips = tvAudioClips.ToArray();
             }
         }
     }
