@@ -404,7 +404,6 @@ namespace CyvaTix
             private static IEnumerable<CodeInstruction> Transpiler(IEnumerable<CodeInstruction> instructions, ILGenerator generator)
             {
                 var list = new List<CodeInstruction>(instructions);
-				FieldInfo fieldInfo = AccessTools.Field(typeof(SelectableLevel), "spawnableScrap");
 				MethodInfo methodInfo = AccessTools.Method(typeof(SpawnScrapInLevel_Patch), nameof(FilterSingleItemDay));
 				for (var i = 1; i < list.Count; i++) {
 					// Matching by opcode shape means any game update that reorders locals or adds
@@ -633,7 +632,6 @@ namespace CyvaTix
                     terminalNode2.itemCost = 300;
                     terminalNode2.playSyncedClip = 0;
                     TerminalNode terminalNode = ScriptableObject.CreateInstance<TerminalNode>();
-                    terminalNode = ScriptableObject.CreateInstance<TerminalNode>();
                     terminalNode.name = DepositMachine.unlockableName.Replace(" ", "-") + "BuyNode1";
                     terminalNode.displayText = "You have requested to order " + DepositMachine.unlockableName + ". Amount: [variableAmount].\nTotal cost of items: [totalCost].\n\nPlease CONFIRM or DENY.\r\n\r\n";
                     terminalNode.clearPreviousText = true;
@@ -702,7 +700,6 @@ namespace CyvaTix
                     terminalNode2.itemCost = 120;
                     terminalNode2.playSyncedClip = 0;
                     TerminalNode terminalNode = ScriptableObject.CreateInstance<TerminalNode>();
-                    terminalNode = ScriptableObject.CreateInstance<TerminalNode>();
                     terminalNode.name = HaalandPlushie.unlockableName.Replace(" ", "-") + "BuyNode1";
                     terminalNode.displayText = "You have requested to order " + HaalandPlushie.unlockableName + ". Amount: [variableAmount].\nTotal cost of items: [totalCost].\n\nPlease CONFIRM or DENY.\r\n\r\n";
                     terminalNode.clearPreviousText = true;
